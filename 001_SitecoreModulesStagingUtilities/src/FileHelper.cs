@@ -167,8 +167,8 @@ namespace Sitecore.Modules.Staging.Utilities
         /// </summary>
         private static bool IsInsideFolder(string path, string folder)
         {
-            string fullFolder = Path.GetFullPath(folder).TrimEnd('\\', '/') + "\\";
-            string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + "\\";
+            string fullFolder = Path.GetFullPath(folder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             return fullPath.StartsWith(fullFolder, StringComparison.OrdinalIgnoreCase);
         }
 
