@@ -85,10 +85,9 @@ namespace Sitecore.Modules.Staging.Utilities
 
         #region Index
 
-        public DatabaseType this[int index]
+        public ConnectionString this[int index]
         {
-            // The list holds only ConnectionString objects, so this cast yields null.
-            get { return m_ConnectionStrings[index] as DatabaseType; }
+            get { return m_ConnectionStrings[index] as ConnectionString; }
         }
 
         #endregion

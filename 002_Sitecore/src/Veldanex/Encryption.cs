@@ -66,11 +66,7 @@ namespace Veldanex
             cs.FlushFinalBlock();
 
             // Return a string that represents the byte array of the decrypted string
-            StringBuilder ret = new StringBuilder();
-            foreach (byte b in os.ToArray())
-                ret.Append((char)b);
-
-            return ret.ToString();
+            return Encoding.UTF8.GetString(os.ToArray());
         }
 	}
 }
