@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="Sitecore.Modules.Staging.StagingWebService, Sitecore.Modules.Staging" %>
