@@ -22,7 +22,10 @@ namespace Staging.Tests
             }
         }
 
-        private static string Folder(string sitePath)
+        /// <summary>
+        /// A new empty folder at the site path; its name on disk ends in a backslash.
+        /// </summary>
+        internal static string Folder(string sitePath)
         {
             string folder = FileHelper.MakePhysicalPath(sitePath);
             if (Directory.Exists(folder))

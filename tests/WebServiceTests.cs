@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using Sitecore;
-using Sitecore.Caching;
 using Sitecore.Configuration;
 using Sitecore.Data;
 using Sitecore.Data.Engines;
@@ -26,15 +24,6 @@ namespace Staging.Tests
             if (encrypted)
                 return new StagingCredentials { Username = Encryption.Encrypt("staging"), Password = Encryption.Encrypt(password) };
             return new StagingCredentials { Username = "staging", Password = password, isEncrypted = false };
-        }
-
-        private static string Folder(string sitePath)
-        {
-            string folder = MainUtil.MapPath(sitePath);
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-            Directory.CreateDirectory(folder);
-            return folder;
         }
 
         #region Login
@@ -65,7 +54,7 @@ namespace Staging.Tests
         [Fact]
         public void Upload_creates_folders_and_appends()
         {
-            string folder = Folder("/temp/upload");
+            string folder = UtilitiesTests.Folder("/temp/upload");
             _service.Upload("/temp/upload/new/a.bin", Encoding.ASCII.GetBytes("hello "), false, User());
             _service.Upload("/temp/upload/new/a.bin", Encoding.ASCII.GetBytes("world"), true, User());
             Assert.Equal("hello world", File.ReadAllText(Path.Combine(folder, "new", "a.bin")));
@@ -74,7 +63,7 @@ namespace Staging.Tests
         [Fact]
         public void Upload_of_a_missing_buffer_removes_the_file()
         {
-            string file = Path.Combine(Folder("/temp/upload-null"), "a.bin");
+            string file = Path.Combine(UtilitiesTests.Folder("/temp/upload-null"), "a.bin");
             File.WriteAllText(file, "old");
             Assert.ThrowsAny<Exception>(() => _service.Upload("/temp/upload-null/a.bin", null, false, User()));
             Assert.False(File.Exists(file));
@@ -83,14 +72,14 @@ namespace Staging.Tests
         [Fact]
         public void Download_returns_the_bytes_from_the_position()
         {
-            File.WriteAllText(Path.Combine(Folder("/temp/download"), "a.txt"), "hello world");
+            File.WriteAllText(Path.Combine(UtilitiesTests.Folder("/temp/download"), "a.txt"), "hello world");
             Assert.Equal("world", Encoding.ASCII.GetString(_service.Download("/temp/download/a.txt", 6, 5, User())));
         }
 
         [Fact]
         public void List_gives_the_folders_and_the_files_that_match_the_mask()
         {
-            string folder = Folder("/temp/list");
+            string folder = UtilitiesTests.Folder("/temp/list");
             Directory.CreateDirectory(Path.Combine(folder, "sub"));
             File.WriteAllText(Path.Combine(folder, "a.txt"), "abc");
             File.WriteAllText(Path.Combine(folder, "b.bin"), "b");
