@@ -58,6 +58,8 @@ namespace Staging.Tests
             _service.Upload("/temp/upload/new/a.bin", Encoding.ASCII.GetBytes("hello "), false, User());
             _service.Upload("/temp/upload/new/a.bin", Encoding.ASCII.GetBytes("world"), true, User());
             Assert.Equal("hello world", File.ReadAllText(Path.Combine(folder, "new", "a.bin")));
+            Assert.Throws<ArgumentException>(() => _service.Upload("/../outside.bin", Encoding.ASCII.GetBytes("x"), false, User()));
+            Assert.False(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "outside.bin")));
         }
 
         [Fact]
@@ -74,6 +76,8 @@ namespace Staging.Tests
         {
             File.WriteAllText(Path.Combine(UtilitiesTests.Folder("/temp/download"), "a.txt"), "hello world");
             Assert.Equal("world", Encoding.ASCII.GetString(_service.Download("/temp/download/a.txt", 6, 5, User())));
+            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "outside.txt"), "outside");
+            Assert.Throws<ArgumentException>(() => _service.Download("/../outside.txt", 0, 7, User()));
         }
 
         [Fact]
@@ -93,6 +97,7 @@ namespace Staging.Tests
             Assert.Equal("3", file.GetAttribute("length"));
             Assert.Matches(@"^\d{8}T\d{6}$", file.GetAttribute("lastwritetime"));
             Assert.Empty(_service.List("/temp/list/missing", "*", User()).ChildNodes);
+            Assert.Throws<ArgumentException>(() => _service.List("/..", "*", User()));
         }
 
         #endregion

@@ -165,7 +165,7 @@ namespace Sitecore.Modules.Staging.Utilities
         /// <summary>
         /// Both paths get a trailing separator so "C:\a" does not count as inside "C:\ab".
         /// </summary>
-        private static bool IsInsideFolder(string path, string folder)
+        public static bool IsInsideFolder(string path, string folder)
         {
             string fullFolder = Path.GetFullPath(folder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using Sitecore.Configuration;
 
 namespace Veldanex
 {
@@ -9,7 +10,7 @@ namespace Veldanex
 	{
         public static string Encrypt(string pToEncrypt)
         {
-            return Encrypt(pToEncrypt, "CHANGEME");
+            return Encrypt(pToEncrypt, Settings.GetSetting("stagingEncryptionKey", string.Empty));
         }
 
         public static string Encrypt(string pToEncrypt, string sKey)
@@ -39,7 +40,7 @@ namespace Veldanex
 
         public static string Decrypt(string pToDecrypt)
         {
-            return Decrypt(pToDecrypt, "CHANGEME");
+            return Decrypt(pToDecrypt, Settings.GetSetting("stagingEncryptionKey", string.Empty));
         }
 
         public static string Decrypt(string pToDecrypt, string sKey)

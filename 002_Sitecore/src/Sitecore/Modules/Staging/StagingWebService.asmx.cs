@@ -111,14 +111,14 @@ namespace Sitecore.Modules.Staging {
         /// <summary>
         /// SiteContext that determines which context should be searched in the context of this web service.
         /// 
-        /// The value is determined by a hidden setting named <code>stagingSiteContext</code> defaults to <code>shell</code>.
+        /// The value is determined by a hidden setting named <code>stagingShellContext</code> defaults to <code>shell</code>.
         /// </summary>
         private SiteContext ShellContext
         {
             get
             {
                 string settingValue;
-                settingValue = Sitecore.Configuration.Settings.GetSetting("stagingSiteContext", "shell");
+                settingValue = Sitecore.Configuration.Settings.GetSetting("stagingShellContext", "shell");
 
                 return Factory.GetSite(settingValue);
             }
@@ -199,6 +199,8 @@ namespace Sitecore.Modules.Staging {
             CheckLogin(User);
 
             Destination = MainUtil.MapPath(Destination);
+            if (!FileHelper.IsInsideFolder(Destination, MainUtil.MapPath("/")))
+                throw new ArgumentException("Destination is outside the site.", "Destination");
 
             bool inError = false;
 
@@ -280,6 +282,8 @@ namespace Sitecore.Modules.Staging {
 			CheckLogin(User);
 
 			Filename = Sitecore.MainUtil.MapPath(Filename);
+			if (!FileHelper.IsInsideFolder(Filename, MainUtil.MapPath("/")))
+				throw new ArgumentException("Filename is outside the site.", "Filename");
 
 			byte[] File = new byte[Length];
 			FileStream fs = new FileStream(Filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
@@ -331,6 +335,9 @@ namespace Sitecore.Modules.Staging {
 		public System.Xml.XmlNode List(string Path, string Mask, StagingCredentials User)
 		{
 			CheckLogin(User);
+
+			if (!FileHelper.IsInsideFolder(MainUtil.MapPath(Path), MainUtil.MapPath("/")))
+				throw new ArgumentException("Path is outside the site.", "Path");
 
 			XmlHelper XML = new XmlHelper("list");
 
