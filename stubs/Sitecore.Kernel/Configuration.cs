@@ -100,7 +100,7 @@ namespace Sitecore.Configuration
     }
 
     /// <summary>
-    /// Raises ConfigChanged when a .config file of the application's folder changes.
+    /// Raises ConfigChanged when the web.config of the application's folder changes.
     /// </summary>
     public static class ConfigWatcher
     {
@@ -110,7 +110,7 @@ namespace Sitecore.Configuration
 
         static ConfigWatcher()
         {
-            _watcher = new FileSystemWatcher(AppDomain.CurrentDomain.BaseDirectory, "*.config");
+            _watcher = new FileSystemWatcher(AppDomain.CurrentDomain.BaseDirectory, "web.config");
             _watcher.Changed += OnFileChanged;
             _watcher.Created += OnFileChanged;
             _watcher.Renamed += OnFileChanged;
