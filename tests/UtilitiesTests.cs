@@ -10,7 +10,7 @@ using Xunit;
 namespace Staging.Tests
 {
     /// <summary>
-    /// Jobs 7 to 10: the utilities library called as its callers call it, under the site's web.config.
+    /// The utilities library called as its callers call it, under the site's web.config.
     /// </summary>
     public class UtilitiesTests
     {

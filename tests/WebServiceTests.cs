@@ -13,7 +13,7 @@ using Xunit;
 namespace Staging.Tests
 {
     /// <summary>
-    /// Jobs 1 to 5: the web methods of a StagingWebService under the site's web.config.
+    /// The web methods of a StagingWebService under the site's web.config.
     /// </summary>
     public class WebServiceTests
     {
